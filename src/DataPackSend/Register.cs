@@ -1,0 +1,12 @@
+namespace Socket.DataPackSend
+{
+    class Register
+    {
+        public string username { get; set; }
+        public string password { get; set; }
+        public string repassword { get; set; }
+        public string qq { get; set; }
+        public string code { get; set; }
+        public string soft_id { get; set; }
+    }
+}
