@@ -5,6 +5,7 @@ namespace Socket.DataPackRecive
     public class Login301
     {
         public string code { get; set; }
+        public string username { get; set; }
         public string over_time { get; set; }
         public string now_time { get; set; }
         public string token { get; set; }

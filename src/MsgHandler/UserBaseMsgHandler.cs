@@ -337,7 +337,7 @@ namespace Socket.MsgHandler
             try
             {
                 if (threadExit) return;
-                var oLogin = Json<login>(msg);
+                var oLogin = Json<Login301>(msg);
                 _ExpiryTime = DateTime.Parse(oLogin.over_time);
                 _NowServerTime = DateTime.Parse(oLogin.now_time);
                 _ServerTimeAndLocalTimeDifference = (DateTime.Now - _NowServerTime) + TimeSpan.Parse("00:00:05");
@@ -385,7 +385,7 @@ namespace Socket.MsgHandler
         {
             try
             {
-                var oMemberTime = Json<UseTimeEnd>(data);
+                var oMemberTime = Json<Membertime>(data);
 
                 if (oMemberTime.over_time > oMemberTime.now_time)
                 {

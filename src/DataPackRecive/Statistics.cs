@@ -1,0 +1,6 @@
+namespace Socket.DataPackRecive
+{
+    public class Statistics
+    {
+    }
+}
