@@ -21,7 +21,7 @@ namespace Socket.Tests
 
         public void Dispose() => _listener.Stop();
 
-        public void ReceiveAnalyticDataToView(string data, string title) => _received.Add((title, data));
+        void IMsgHandler.ReceiveAnalyticDataToView(string data, string title) => _received.Add((title, data));
 
         private int Port => ((IPEndPoint)_listener.LocalEndpoint).Port;
 
