@@ -91,7 +91,7 @@ namespace PlanServer
                         new Thread(() => Serve(client)) { IsBackground = true }.Start();
                     }
                 }
-                catch (SocketException) { }
+                catch (Exception e) when (e is SocketException || e is InvalidOperationException) { }
             }) { IsBackground = true }.Start();
         }
 
@@ -184,9 +184,9 @@ namespace PlanServer
             {
                 lock (_lock) reply = Answer(client, order, JsonNode.Parse(json));
             }
-            catch (Exception e) when (e is JsonException || e is FormatException || e is InvalidOperationException || e is NullReferenceException)
+            catch (Exception e)
             {
-                reply = Refuse("请求格式错误");
+                reply = Refuse("请求格式错误 " + e.Message);
             }
             if (reply is Refusal refusal) Reply(client, "error", refusal.Text);
             else if (reply != null) Reply(client, order, reply);
