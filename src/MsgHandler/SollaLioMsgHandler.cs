@@ -213,6 +213,8 @@ namespace Socket.MsgHandler
         /// </summary>
         public void quitLogin()
         {
+            ExitLogin();
+            _server.ThreadDispose();
         }
 
         private void ReceiveVersion(string data)

@@ -529,14 +529,14 @@ namespace Socket.MsgHandler
         private void Head()
         {
 
-            while (true)
+            while (!threadExit)
             {
                 HeartBeatRetrun = false;
                 _server.Heartbeat();
                 Thread.Sleep(9000);
 
 
-                if (!HeartBeatRetrun)
+                if (!HeartBeatRetrun && !threadExit)
                 {
                     _server.eventQuitLogin -= ExitLogin;
                     _server.ThreadDispose();
