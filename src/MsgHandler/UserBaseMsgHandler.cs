@@ -341,13 +341,16 @@ namespace Socket.MsgHandler
                 _ExpiryTime = DateTime.Parse(oLogin.over_time);
                 _NowServerTime = DateTime.Parse(oLogin.now_time);
                 _ServerTimeAndLocalTimeDifference = (DateTime.Now - _NowServerTime) + TimeSpan.Parse("00:00:05");
-                threadHead = new Thread(() =>
+                if (_headReconnet || threadHead == null || !threadHead.IsAlive)
                 {
-                    Head();
-                });
-                threadHead.IsBackground = true;
-                threadHead.Name = "心跳线程";
-                threadHead.Start();
+                    threadHead = new Thread(() =>
+                    {
+                        Head();
+                    });
+                    threadHead.IsBackground = true;
+                    threadHead.Name = "心跳线程";
+                    threadHead.Start();
+                }
 
                 if (_headReconnet)
                 {
