@@ -201,7 +201,7 @@ namespace Socket.MsgHandler
 
         public void RemoveCheckPlan(string name)
         {
-            bool result = PlanName.Remove(name);
+            PlanName.Remove(name);
         }
 
         public void RemoveCheckPlanAll()
