@@ -252,8 +252,8 @@ namespace Socket.MsgHandler
 
         private void ReceiveSoftad(string data)
         {
-            var Softa = Json<List<Softad>>(data);
-            EventSoftAdLoadComPlention?.Invoke(Softa);
+            var softads = Json<List<Softad>>(data);
+            EventSoftAdLoadComPlention?.Invoke(softads);
         }
         private void ReceiveGetCustomerServiceQQ(string data)
         {
@@ -262,9 +262,9 @@ namespace Socket.MsgHandler
         }
         private void ReceiveGetLotteryId(string data)
         {
-            var lotteryId = Json<List<LotteryId>>(data);
-            LotteryAndId = lotteryId;
-            EventLotteryIdLoadComPletion?.Invoke(lotteryId);
+            var lotteryIds = Json<List<LotteryId>>(data);
+            LotteryAndId = lotteryIds;
+            EventLotteryIdLoadComPletion?.Invoke(lotteryIds);
         }
 
         /// <summary>
